@@ -152,8 +152,8 @@ namespace FlushingConfigs
 
         public static void WriteCode2File(string name, string ext, string text)
         {
-            // Lua output always lands under the base directory; only C# and PHP honour configured
-            // output folders.
+            // C#, PHP and Lua honour their configured output folders, otherwise codegen/<ext> under
+            // the base directory.
             string dir = AppDomain.CurrentDomain.BaseDirectory + "/codegen/" + ext;
             switch (ext)
             {
@@ -162,6 +162,9 @@ namespace FlushingConfigs
                     break;
                 case "php":
                     dir = string.IsNullOrEmpty(JsonConfig.Ins.PHP_OutDir) ? dir : JsonConfig.Ins.PHP_OutDir;
+                    break;
+                case "lua":
+                    dir = string.IsNullOrEmpty(JsonConfig.Ins.Lua_OutDir) ? dir : JsonConfig.Ins.Lua_OutDir;
                     break;
             }
 

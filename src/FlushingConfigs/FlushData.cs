@@ -10,12 +10,11 @@ namespace FlushingConfigs
 {
     public class FlushData
     {
-        const string JsonFileName = "ClientJson.txt";  //客户端用的动态配置格式.
+        internal const string JsonFileName = "ClientJson.txt";  //客户端用的动态配置格式.
         const string IniFileName = "FlushConfig.ini";
 
         /// <summary>
-        /// Static and only ever set to false, so once a local host has been used, every later Send
-        /// in the process goes over plain http.
+        /// Set by each Send from its own target's host: false for the hosts contacted without TLS.
         /// </summary>
         public static bool useHttps { get; set;  } = true;
         public static JsonConfig.Target Target { get; private set; }
@@ -43,6 +42,7 @@ namespace FlushingConfigs
 
         bool GenPHP { get { return JsonConfig.Ins.Gen_PHP; } }
         bool GenCS { get { return JsonConfig.Ins.Gen_Cs; } }
+        bool GenLua { get { return JsonConfig.Ins.Gen_Lua; } }
 
         void _flushSettingsInTable(JObject clientJObj)
         {
@@ -83,7 +83,7 @@ namespace FlushingConfigs
             CodeGen.Inst.AddFlusher(new CfgVersion().flush().getClientJson(clientJObj));
             string jsSource = FlushHelp.JsMin(clientJObj.ToString());
             CodeGen.Inst.AddFlusher(new ClientCfg(jsSource).flush());
-            CodeGen.Inst.GenPHP(GenPHP).GenCs(GenCS);
+            CodeGen.Inst.GenPHP(GenPHP).GenCs(GenCS).GenLua(GenLua);
             CodeGen.Inst.ClearFlusher();
             FlushHelp.WriteJsonFile(jsSource);// json body without md5
             FlushHelp.WriteJsonBytes(jsSource);// bytes from body and md5
@@ -107,10 +107,7 @@ namespace FlushingConfigs
                 return;
             }
             // These hosts are contacted without TLS.
-            if (host == "192.168.10.86" || host == "devhost.example" || host == "localhost" || host == "127.0.0.1")
-            {
-                useHttps = false;
-            }
+            useHttps = !(host == "192.168.10.86" || host == "devhost.example" || host == "localhost" || host == "127.0.0.1");
             var url = $"http{(useHttps ? "s" : "")}://{host}{Target.api}";
             var ret = await FlushHelp.MakeRequest(url, prikey, key, data, Target.clientVersion, dataType);
             if (ret == "success") Log.Info(key, " ", ret);

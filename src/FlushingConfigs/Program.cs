@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
@@ -22,7 +23,7 @@ namespace FlushingConfigs
         {
             Application.ThreadException += Application_ThreadException;
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
-            LoadResourceDll.RegistDLL();
+            CSharpUtil.Net.LoadResourceDll.RegistDLL();
             if (!CheckCommandLine(args))
             {
                 StartGui();
@@ -62,6 +63,7 @@ namespace FlushingConfigs
                         {
                             // 创建配置表
                             Console.WriteLine("Creating config tab");
+                            Config_Item.CreateTable().ForEach(Console.WriteLine);
                         }
                         break;
                     default:
@@ -170,9 +172,8 @@ namespace FlushingConfigs
             ntpData[0] = 0x1B;
             //获取域名对应ip
             IPAddress[] addresses = Dns.GetHostEntry("time1.aliyun.com").AddressList; // get server list
-            // Uses only the first resolved address. An IPv6 first entry would not match the
-            // InterNetwork socket below.
-            IPEndPoint ipEndPoint = new IPEndPoint(addresses[0], 123);// 123表示sntp udp 端口  
+            // Uses the first IPv4 address, which the InterNetwork socket below can reach.
+            IPEndPoint ipEndPoint = new IPEndPoint(addresses.First(a => a.AddressFamily == AddressFamily.InterNetwork), 123);// 123表示sntp udp 端口  
 
             //绑定upd协议soceket 
             Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);

@@ -126,7 +126,11 @@ namespace CSharpUtil.Net
         }
         public static string priDecrypt(string data, string priKey)
         {
-            return data;
+            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
+            rsa.ImportParameters(getKeyPara(priKey, 0));
+            // data is the Base64 text of what pubEncrypt returns, with the same PKCS#1 v1.5 padding.
+            byte[] src = rsa.Decrypt(Convert.FromBase64String(data), false);
+            return Encoding.UTF8.GetString(src);
         }
     }
 }

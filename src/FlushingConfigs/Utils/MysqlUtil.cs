@@ -760,7 +760,7 @@ namespace FlushingConfigs.Utils
                 string DatabaseName = dic["database"];
 
                 string strpath = Application.StartupPath + "\\" + "sqlback";
-                FlushHelp.VerifyFolder(strpath);
+                CodeGen.VerifyFolder(strpath);
                 // The dump file name joins the database name with a seconds timestamp, e.g. db
                 // "cfg" at 14:05:09 on day 20240102 gives "cfg20240102140509.sql".
                 string strsql = String.Format(@"{0}\{1}{2}.sql", strpath, DatabaseName, DateTime.Now.ToString("yyyyMMddHHmmss"));
@@ -771,7 +771,7 @@ namespace FlushingConfigs.Utils
                     server, port, user, password, DatabaseName, strsql);
 
 
-                string cmdDir = Application.StartupPath + "\\bintool\\";
+                string cmdDir = System.IO.Path.Combine(Application.StartupPath, "bintool");
                 // mysqldump is looked up from the bintool folder next to the executable.
                 Cmd.StartCmd(cmdDir, str);
             }
