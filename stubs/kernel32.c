@@ -64,7 +64,7 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
     char buf[4096], copy[4096], *line;
     char *out = NULL;
     size_t len = 0;
-    int in_section = 0, done = 0;
+    int in_section = 0, done = 0, blanks = 0;
     FILE *mem = open_memstream(&out, &len);
     FILE *f = fopen(filePath, "r");
     if (!mem) return 0;
@@ -72,9 +72,14 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
     {
         strcpy(copy, buf);
         line = trim(copy);
+        /* Blank lines at the end of the section stay after a key added to it. */
+        if (in_section && !done && line[0] == '\0')
+        {
+            blanks++;
+            continue;
+        }
         if (line[0] == '[')
         {
-            /* The section ends without the key: add it before the next section. */
             if (in_section && !done)
             {
                 fprintf(mem, "%s=%s\n", key, val);
@@ -84,12 +89,13 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
         }
         else if (in_section && !done && key_value(line, key))
         {
+            strcpy(buf, "");
             fprintf(mem, "%s=%s\n", key, val);
             done = 1;
-            continue;
         }
+        for (; blanks > 0; blanks--) fputc('\n', mem);
         fputs(buf, mem);
-        if (buf[strlen(buf) - 1] != '\n') fputc('\n', mem);
+        if (buf[0] && buf[strlen(buf) - 1] != '\n') fputc('\n', mem);
     }
     if (f) fclose(f);
     if (!done)
@@ -97,6 +103,7 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
         if (!in_section) fprintf(mem, "[%s]\n", section);
         fprintf(mem, "%s=%s\n", key, val);
     }
+    for (; blanks > 0; blanks--) fputc('\n', mem);
     fclose(mem);
     f = fopen(filePath, "w");
     if (f)

@@ -1,4 +1,5 @@
 using System;
+using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -6,6 +7,7 @@ using System.Text;
 using System.Threading;
 using FlushingConfigs;
 using FlushingConfigs.Models;
+using Microsoft.CSharp;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -87,6 +89,30 @@ namespace FlushingConfigs.Tests
                 dump = Directory.GetFiles(Path.Combine(TestDb.Bin, "sqlback"), "flushing_dev*.sql")
                     .Select(File.ReadAllText).FirstOrDefault(s => s.Contains("INSERT INTO `t_item` VALUES") && s.Contains("(1,'剑',1.5,3,'x')") && s.Contains("-- Dump completed"));
             Assert.NotNull(dump);
+        }
+    }
+
+    public class CodeGenTests : IClassFixture<FlushRun>
+    {
+        readonly FlushRun run;
+
+        public CodeGenTests(FlushRun run)
+        {
+            this.run = run;
+        }
+
+        [Fact]
+        public void GeneratedCSharp_CompilesAndReadsTheClientJson()
+        {
+            var parms = new CompilerParameters(new[] { Path.Combine(TestDb.Bin, "Newtonsoft.Json.dll"), "System.dll", "System.Core.dll" }) { GenerateInMemory = true };
+            var result = new CSharpCodeProvider().CompileAssemblyFromFile(parms, Directory.GetFiles(Path.Combine(TestDb.Bin, "codegen/cs"), "*.cs"));
+            Assert.Empty(result.Errors);
+            var data = result.CompiledAssembly.GetType("GameConfigData");
+            data.GetField("Data").SetValue(null, run.Client);
+            Func<string, object[], JToken> call = (name, args) => JToken.FromObject(data.GetMethod(name).Invoke(null, args));
+            Assert.Equal(run.Client["item"]["1"], call("itemItem", new object[] { "1" }));
+            Assert.Equal(run.Client["drop"], call("drop", null));
+            Assert.Null(data.GetMethod("dropItem"));
         }
     }
 
