@@ -94,8 +94,8 @@ namespace FlushingConfigs
 
         /// <summary>
         /// async void: callers cannot await it, and an exception after the await does not reach
-        /// Flush's try/catch. A failure that happens after Flush's final assert is not counted
-        /// there.
+        /// Flush's try/catch. MakeRequest returns a finished task and no exception, so each Send
+        /// is over, and counted, before it returns.
         /// </summary>
         public async void Send(string key, string data, FlushDataType dataType = FlushDataType.normal)
         {
