@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using FlushingConfigs;
-using FlushingConfigs.Models;
 using Microsoft.CSharp;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -48,7 +47,7 @@ namespace FlushingConfigs.Tests
         {
             Assert.Equal("ok", run.Result);
             Assert.Equal(new[] { "item", "drop", "level", "reward", "ver" }, run.Client.Properties().Select(p => p.Name));
-            Assert.Equal(FlushHelp.JsMin(run.ClientJson), run.ClientJson);
+            Assert.Equal(run.Client.ToString(Newtonsoft.Json.Formatting.None), run.ClientJson);
 
             byte[] bytes = File.ReadAllBytes(Path.Combine(TestDb.Bin, "codegen/bytes/ClientJson.bytes"));
             byte[] body = bytes.Skip(16).ToArray();
@@ -67,17 +66,18 @@ namespace FlushingConfigs.Tests
             Assert.Equal(JObject.Parse(@"{""1"":[{""id"":1,""item"":10},{""id"":1,""item"":11}],""2"":[{""id"":2,""item"":12}]}"), run.Client["drop"]);
             Assert.Equal(new[] { "1-1", "1-2", "2-1" }, ((JObject)run.Client["level"]).Properties().Select(p => p.Name));
             Assert.Equal(JObject.Parse(@"{""5"":[{""grp"":5,""item"":1},{""grp"":5,""item"":2}],""6"":[{""grp"":6,""item"":3}]}"), run.Client["reward"]);
-            Assert.Equal(JObject.Parse(@"{""max_lv"":""60"",""name"":""测试""}"), JObject.Parse(new SimpleKVTableReader("t_const", "const", "k", "v").Json()));
+            // The server-only KV model, as the receiver stored it.
+            Assert.Equal(JObject.Parse(@"{""max_lv"":""60"",""name"":""测试""}"), JObject.Parse(File.ReadAllText(Path.Combine(TestDb.ReceiverDir, "const"))));
         }
 
         [Fact]
         public void Upload_ReceiverHoldsEveryModelAsSent()
         {
-            Func<string, JToken> stored = key => JToken.Parse(File.ReadAllText(Path.Combine(TestDb.ReceiverDir, key)));
+            Assert.Equal(new[] { "clientCfg", "const", "drop", "item", "level", "reward", "ver" },
+                Directory.GetFiles(TestDb.ReceiverDir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
             foreach (var model in run.Client.Properties())
-                Assert.True(JToken.DeepEquals(model.Value, stored(model.Name)), model.Name);
+                Assert.True(JToken.DeepEquals(model.Value, JToken.Parse(File.ReadAllText(Path.Combine(TestDb.ReceiverDir, model.Name)))), model.Name);
             Assert.Equal(run.ClientJson, File.ReadAllText(Path.Combine(TestDb.ReceiverDir, "clientCfg")));
-            Assert.Equal(JObject.Parse(@"{""max_lv"":""60"",""name"":""测试""}"), stored("const"));
         }
 
         [Fact]
@@ -89,16 +89,6 @@ namespace FlushingConfigs.Tests
                 dump = Directory.GetFiles(Path.Combine(TestDb.Bin, "sqlback"), "flushing_dev*.sql")
                     .Select(File.ReadAllText).FirstOrDefault(s => s.Contains("INSERT INTO `t_item` VALUES") && s.Contains("(1,'剑',1.5,3,'x')") && s.Contains("-- Dump completed"));
             Assert.NotNull(dump);
-        }
-    }
-
-    public class CodeGenTests : IClassFixture<FlushRun>
-    {
-        readonly FlushRun run;
-
-        public CodeGenTests(FlushRun run)
-        {
-            this.run = run;
         }
 
         [Fact]

@@ -83,21 +83,10 @@ namespace FlushingConfigs.Tests
             Assert.Throws<CompressUtil.DataTooLargeException>(() => CompressUtil.Deflate(big));
             byte[] bomb = CompressUtil.Deflate(new byte[1024 * 1024 * 10]);
             Assert.Equal(1024 * 1024 * 10, CompressUtil.InFlate(bomb).Length);
-            byte[] bigBomb;
-            using (var ms = new MemoryStream())
-            {
-                using (var z = new System.IO.Compression.DeflateStream(ms, System.IO.Compression.CompressionMode.Compress, true))
-                    z.Write(big, 0, big.Length);
-                bigBomb = ms.ToArray();
-            }
+            // GZip takes any size in; a gzip member is a 10-byte header, the deflate data, an 8-byte trailer.
+            byte[] gzBomb = CompressUtil.GZipEncode(big);
+            byte[] bigBomb = gzBomb.Skip(10).Take(gzBomb.Length - 18).ToArray();
             Assert.Throws<CompressUtil.DataTooLargeException>(() => CompressUtil.InFlate(bigBomb));
-            byte[] gzBomb;
-            using (var ms = new MemoryStream())
-            {
-                using (var z = new System.IO.Compression.GZipStream(ms, System.IO.Compression.CompressionMode.Compress, true))
-                    z.Write(big, 0, big.Length);
-                gzBomb = ms.ToArray();
-            }
             Assert.Throws<CompressUtil.DataTooLargeException>(() => CompressUtil.GZipDecode(gzBomb));
         }
 
