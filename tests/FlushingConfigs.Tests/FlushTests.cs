@@ -163,6 +163,7 @@ namespace FlushingConfigs.Tests
             var wrong = TestDb.Receiver("/api/wrong", wrongKey, Path.Combine(Path.GetTempPath(), "flushing_wrong"));
             try
             {
+                // Signed with a key that isn't the receiver's, and sent where no receiver serves.
                 foreach (var api in new[] { "/api/wrong", "/api/none" })
                 {
                     var target = new JsonConfig.Target { mysqlConnStr = TestDb.Dev.mysqlConnStr, host = "127.0.0.1", api = api, clientVersion = "1.0.0" };

@@ -84,10 +84,11 @@ public class {GetClassName}
 
         public override Flusher AddHashItemGetMethod(StringBuilder entry)
         {
-            if (_modle.flushDataType != FlushDataType.hash || ItemType == null) return this;
+            string item = ItemType;
+            if (_modle.flushDataType != FlushDataType.hash || item == null) return this;
             entry.Append($@"
     /// <summary>{CommReplaceNewline(_modle.description)}: 按键取一项</summary>
-    public static {ItemType} {_modle.modelName}Item(string key)
+    public static {item} {_modle.modelName}Item(string key)
     {{
         return {_modle.modelName}()[key];
     }}

@@ -71,7 +71,6 @@ namespace FlushingConfigs.Models
         public void GenCode(bool gen)
         {
             if (!gen) return;
-            sb.Clear();
             CodeGen.InsertCopyRight(sb, LineCommer, DateTime.Now);
             ModuleStart();
             if (!string.IsNullOrEmpty(_modle.tabelName))
