@@ -19,15 +19,14 @@ namespace FlushingConfigs
         static Assembly AssemblyResolve(object sender, ResolveEventArgs args)
         {
             var assemblyName = new AssemblyName(args.Name).FullName;
-            // Each embedded assembly is handed out once, then its entry is nulled. A second
-            // resolve for the same name throws DllNotFoundException.
+            // Each embedded assembly is handed out on every request, since the runtime does not
+            // cache assemblies loaded from bytes. Other names are left to the other resolvers.
             if (Dlls.TryGetValue(assemblyName, out var assembly) && assembly != null)
             {
-                Dlls[assemblyName] = null;//dispose
                 return assembly;
             }
 
-            throw new DllNotFoundException(assemblyName);
+            return null;
         }
 
         public static void RegistDLL()
@@ -46,13 +45,20 @@ namespace FlushingConfigs
                     .Where(s => s.EndsWith(".dll", StringComparison.OrdinalIgnoreCase)).ToList()
                     .ForEach(r =>
                     {
-                        using (BinaryReader br = new BinaryReader(assembly.GetManifestResourceStream(r)))
+                        // A resource that fails to load is skipped; the others still load.
+                        try
                         {
-                            var ass = Assembly.Load(br.ReadBytes((Int32)br.BaseStream.Length));
-                            // The first assembly loaded under a full name wins. Duplicates are
-                            // loaded but not stored.
-                            if (!Dlls.ContainsKey(ass.FullName))
-                                Dlls[ass.FullName] = ass;
+                            using (BinaryReader br = new BinaryReader(assembly.GetManifestResourceStream(r)))
+                            {
+                                var ass = Assembly.Load(br.ReadBytes((Int32)br.BaseStream.Length));
+                                // The first assembly loaded under a full name wins. Duplicates are
+                                // loaded but not stored.
+                                if (!Dlls.ContainsKey(ass.FullName))
+                                    Dlls[ass.FullName] = ass;
+                            }
+                        }
+                        catch
+                        {
                         }
                     });
             }

@@ -146,6 +146,14 @@ namespace FlushingConfigs.Tests
         }
 
         [Fact]
+        public void LoadResourceDll_LeavesOtherNamesToTheRuntime()
+        {
+            CSharpUtil.Net.LoadResourceDll.RegistDLL();
+            LoadResourceDll.RegistDLL();
+            Assert.Throws<FileNotFoundException>(() => System.Reflection.Assembly.Load("NoSuchAssembly"));
+        }
+
+        [Fact]
         public void TxtFileEncoding_ReadsTheBom()
         {
             Assert.Equal(Encoding.UTF8, TxtFileEncoding.GetEncoding(TempFile("enc_utf8.txt", new byte[] { 0xEF, 0xBB, 0xBF, 0x41 })));

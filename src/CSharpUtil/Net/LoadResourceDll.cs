@@ -9,8 +9,8 @@ namespace CSharpUtil.Net
     public static class LoadResourceDll
     {
         /// <summary>
-        /// Maps a full assembly name to its loaded assembly. The entry is set to null once the
-        /// assembly has been handed out.
+        /// Maps a full assembly name to its loaded assembly, kept for every later request, since
+        /// the runtime does not cache assemblies loaded from bytes.
         /// </summary>
         static Dictionary<string, Assembly> Dlls = new Dictionary<string, Assembly>();
         /// <summary>
@@ -24,14 +24,11 @@ namespace CSharpUtil.Net
             string key = new AssemblyName(args.Name).FullName;
             if (Dlls.TryGetValue(key, out assembly) && assembly != null)
             {
-                // Each embedded assembly is returned only once. A later request for the same name,
-                // or for any name not embedded, throws DllNotFoundException instead of returning
-                // null.
-                Dlls[key] = null;
                 return assembly;
             }
             else
-                throw new DllNotFoundException(key);
+                // A name not embedded is left to the runtime and the other resolvers.
+                return null;
         }
 
         public static void RegistDLL()
@@ -54,9 +51,12 @@ namespace CSharpUtil.Net
                 {
                     try
                     {
-                        Stream stream = nowAssembly.GetManifestResourceStream(resourceName);
-                        byte[] data = new byte[stream.Length];
-                        stream.Read(data, 0, (int)stream.Length);
+                        byte[] data;
+                        using (Stream stream = nowAssembly.GetManifestResourceStream(resourceName))
+                        {
+                            data = new byte[stream.Length];
+                            stream.Read(data, 0, (int)stream.Length);
+                        }
                         // Resources that fail to load are skipped silently. When two share a full
                         // name, the first one loaded wins.
                         Assembly assembly = Assembly.Load(data);
