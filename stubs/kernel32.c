@@ -59,7 +59,7 @@ long GetPrivateProfileString(const char *section, const char *key, const char *d
     return (long)strlen(retVal);
 }
 
-long WritePrivateProfileString(const char *section, const char *key, const char *val, const char *filePath)
+int WritePrivateProfileString(const char *section, const char *key, const char *val, const char *filePath)
 {
     char buf[4096], copy[4096], *line;
     char *out = NULL;

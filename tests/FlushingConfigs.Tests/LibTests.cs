@@ -46,6 +46,9 @@ namespace FlushingConfigs.Tests
             Assert.False(INIFileHelper.WriteIniData("db", "port", "1", missing));
             Assert.False(File.Exists(missing));
             Assert.Equal("", INIFileHelper.ReadIniDataToString("db", "port", "none", missing));
+            Assert.Equal(0, INIFileHelper.ReadIniDataToInt32("db", "port", missing));
+            Assert.Equal(0, INIFileHelper.ReadIniDataToDouble("gen", "rate", missing));
+            Assert.False(INIFileHelper.ReadIniDataToBoolean("flags", "lua", missing));
         }
 
         [Fact]
@@ -64,6 +67,11 @@ namespace FlushingConfigs.Tests
 
             Assert.Equal("明文 text", RSAHelper.priDecrypt(Convert.ToBase64String(RSAHelper.pubEncrypt("明文 text", pub)), pri));
             Assert.ThrowsAny<Exception>(() => RSAHelper.getKeyPara(pub, 0));
+
+            // A key pair whose private DER has other lengths (d here has a leading zero).
+            string keys = Path.Combine(TestDb.Bin, "../tests/FlushingConfigs.Tests/keys/");
+            string otherSign = RSAUtil.RSASign("data=配置&key=item", keys + "other_private.pem");
+            Assert.True(RSAHelper.pubVerify(data, Convert.FromBase64String(otherSign), RSAUtil.ReadKeyFile(keys + "other_public.pem")));
         }
 
         [Fact]
@@ -161,6 +169,10 @@ namespace FlushingConfigs.Tests
             Assert.Equal(Encoding.BigEndianUnicode, TxtFileEncoding.GetEncoding(TempFile("enc_be.txt", new byte[] { 0xFE, 0xFF, 0x00, 0x41 })));
             Assert.Equal(Encoding.ASCII, TxtFileEncoding.GetEncoding(TempFile("enc_none.txt", new byte[] { 0x41, 0x42, 0x43 }), Encoding.ASCII));
             Assert.Equal(Encoding.ASCII, TxtFileEncoding.GetEncoding(TempFile("enc_short.txt", new byte[] { 0xEF }), Encoding.ASCII));
+            // A file that another reader holds open, sharing it for reading only.
+            string held = TempFile("enc_held.txt", new byte[] { 0xEF, 0xBB, 0xBF, 0x41 });
+            using (File.Open(held, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.Equal(Encoding.UTF8, TxtFileEncoding.GetEncoding(held));
             using (var fs = File.OpenRead(TempFile("enc_pos.txt", new byte[] { 0xFF, 0xFE, 0xFF, 0x00 })))
             {
                 fs.Seek(1, SeekOrigin.Begin);

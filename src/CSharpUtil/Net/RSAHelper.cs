@@ -11,15 +11,44 @@ namespace CSharpUtil.Net
         }
 
         /// <summary>
-        /// Reads key parts from fixed byte offsets in the Base64-decoded key, so only input with
-        /// exactly this layout works. Type 0 reads all the private parts and needs at least 609
-        /// decoded bytes (545 + 64). Any other type reads only the modulus and exponent and needs
-        /// 162 (159 + 3). Shorter input throws IndexOutOfRangeException.
+        /// The length of the DER element at pos; pos moves past its tag and length to its content.
+        /// </summary>
+        static int derLength(byte[] der, ref int pos)
+        {
+            pos++;
+            int len = der[pos++];
+            if (len > 0x80)
+            {
+                int n = len - 0x80;
+                for (len = 0; n > 0; n--)
+                    len = len << 8 | der[pos++];
+            }
+            return len;
+        }
+
+        /// <summary>
+        /// Copies the DER INTEGER at pos into buf, right-aligned without its leading zero, and
+        /// moves pos past it.
+        /// </summary>
+        static void derInteger(byte[] der, ref int pos, byte[] buf)
+        {
+            int len = derLength(der, ref pos);
+            int skip = Math.Max(len - buf.Length, 0);
+            Array.Copy(der, pos + skip, buf, buf.Length - len + skip, len - skip);
+            pos += len;
+        }
+
+        /// <summary>
+        /// Reads key parts by walking the Base64-decoded DER. Type 0 reads all the private parts of
+        /// a PKCS#1 RSAPrivateKey. Any other type reads only the modulus and exponent of a
+        /// SubjectPublicKeyInfo. Truncated input throws IndexOutOfRangeException.
         /// </summary>
         public static RSAParameters getKeyPara(String hashKey, int type)
         {
             RSAParameters rsaPara = new RSAParameters();
             byte[] ebuf = Convert.FromBase64String(hashKey);
+            int pos = 0;
+            derLength(ebuf, ref pos);
             // These sizes fix the key at a 128-byte (1024-bit) modulus, with 64-byte primes and
             // CRT values.
             int modu_len = 128;
@@ -40,58 +69,38 @@ namespace CSharpUtil.Net
             byte[] inverse_buf = new byte[inverse_len];
             if (type == 0) 
             {
-                for (int i = 0; i < modu_len; i++)
-                {
-                    modu_buf[i] = ebuf[11 + i];
-                }
+                // Past the version.
+                int skip = derLength(ebuf, ref pos);
+                pos += skip;
+                derInteger(ebuf, ref pos, modu_buf);
                 rsaPara.Modulus = modu_buf;
-                for (int i = 0; i < exponent_len; i++)
-                {
-                    exponent_buf[i] = ebuf[141 + i];
-                }
+                derInteger(ebuf, ref pos, exponent_buf);
                 rsaPara.Exponent = exponent_buf;
-                for (int i = 0; i < d_len; i++)
-                {
-                    d_buf[i] = ebuf[147 + i];
-                }
+                derInteger(ebuf, ref pos, d_buf);
                 rsaPara.D = d_buf;
-                for (int i = 0; i < p_len; i++)
-                {
-                    p_buf[i] = ebuf[278 + i];
-                }
+                derInteger(ebuf, ref pos, p_buf);
                 rsaPara.P = p_buf;
-                for (int i = 0; i < q_len; i++)
-                {
-                    q_buf[i] = ebuf[345 + i];
-                }
+                derInteger(ebuf, ref pos, q_buf);
                 rsaPara.Q = q_buf;
-                for (int i = 0; i < dp_len; i++)
-                {
-                    dp_buf[i] = ebuf[412 + i];
-                }
+                derInteger(ebuf, ref pos, dp_buf);
                 rsaPara.DP = dp_buf;
-                for (int i = 0; i < dq_len; i++)
-                {
-                    dq_buf[i] = ebuf[478 + i];
-                }
+                derInteger(ebuf, ref pos, dq_buf);
                 rsaPara.DQ = dq_buf;
-                for (int i = 0; i < inverse_len; i++)
-                {
-                    inverse_buf[i] = ebuf[545 + i];
-                }
+                derInteger(ebuf, ref pos, inverse_buf);
                 rsaPara.InverseQ = inverse_buf;
             }
             else 
             {
-                for (int i = 0; i < modu_len; i++)
-                {
-                    modu_buf[i] = ebuf[29 + i];
-                }
+                // Past the algorithm, then into the bit string, past its unused-bits byte, and into
+                // its sequence.
+                int skip = derLength(ebuf, ref pos);
+                pos += skip;
+                derLength(ebuf, ref pos);
+                pos++;
+                derLength(ebuf, ref pos);
+                derInteger(ebuf, ref pos, modu_buf);
                 rsaPara.Modulus = modu_buf;
-                for (int i = 0; i < exponent_len; i++)
-                {
-                    exponent_buf[i] = ebuf[159 + i];
-                }
+                derInteger(ebuf, ref pos, exponent_buf);
                 rsaPara.Exponent = exponent_buf;
             }
             return rsaPara;

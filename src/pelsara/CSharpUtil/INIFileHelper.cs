@@ -20,7 +20,7 @@ namespace pelsara.CSharpUtil
         /// <param name="val">值</param>
         /// <param name="filePath">文件路径和名称(configFile.ini)</param>
         [DllImport("kernel32")] //返回0表示失败，非0为成功
-        private static extern long WritePrivateProfileString(string section, //节点名称
+        private static extern int WritePrivateProfileString(string section, //节点名称
             string key,
             string val,
             string filePath);
@@ -71,10 +71,11 @@ namespace pelsara.CSharpUtil
         {
             int defValue = 0;
             // The default "0" is passed through, so a missing key parses to 0; a missing file
-            // gives an empty string, which Convert.ToInt32 rejects with FormatException.
+            // gives an empty string, which keeps the default 0.
             string restult = ReadIniDataToString(section, key, defValue.ToString(), iniFilePath);
             // Non-numeric or out-of-range text throws FormatException or OverflowException.
-            defValue = Convert.ToInt32(restult);
+            if (File.Exists(iniFilePath))
+                defValue = Convert.ToInt32(restult);
             return defValue;
         }
 
@@ -88,7 +89,9 @@ namespace pelsara.CSharpUtil
         {
             double defValue = 0;
             string restult = ReadIniDataToString(section, key, defValue.ToString(), iniFilePath);
-            defValue = Convert.ToDouble(restult);
+            // A missing file gives an empty string, which keeps the default 0.
+            if (File.Exists(iniFilePath))
+                defValue = Convert.ToDouble(restult);
             return defValue;
         }
 
@@ -101,10 +104,11 @@ namespace pelsara.CSharpUtil
         public static bool ReadIniDataToBoolean(string section, string key, string iniFilePath)
         {
             bool defValue = false;
-            // A missing key yields "False"; anything other than "True" or "False"
-            // (case-insensitive) throws FormatException.
+            // A missing key yields "False", and a missing file keeps the default false; anything
+            // other than "True" or "False" (case-insensitive) throws FormatException.
             string restult = ReadIniDataToString(section, key, defValue.ToString(), iniFilePath);
-            defValue = Convert.ToBoolean(restult);
+            if (File.Exists(iniFilePath))
+                defValue = Convert.ToBoolean(restult);
             return defValue;
         }
 

@@ -41,8 +41,9 @@ namespace pelsara.CSharpUtil
         /// <returns>文件的编码类型</returns>
         public static System.Text.Encoding GetEncoding(string fileName, System.Text.Encoding defaultEncoding)
         {
-            // FileMode.Open uses ReadWrite access here, so a missing or read-only file throws.
-            using (FileStream fs = new FileStream(fileName, FileMode.Open))
+            // Opened for reading only, so a read-only file, or one others hold open for reading,
+            // can be read; a missing file throws.
+            using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 return GetEncoding(fs, defaultEncoding);
             }
