@@ -72,10 +72,13 @@ namespace FlushingConfigs
             using (StreamWriter fs = new StreamWriter(File.Open(logFile, FileMode.OpenOrCreate)))
             {
                 fs.BaseStream.Seek(0, SeekOrigin.End);
-                // Reading and clearing happen outside the lock, so lines added between them can be
-                // lost.
-                fs.Write(Inst.strBlder.ToString());
-                Inst.strBlder.Clear();
+                // Reading and clearing happen under the lock that o takes, so no line added
+                // meanwhile is lost.
+                lock (Inst.strBlder)
+                {
+                    fs.Write(Inst.strBlder.ToString());
+                    Inst.strBlder.Clear();
+                }
             }
         }
     }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using FlushingConfigs;
 using Microsoft.CSharp;
 using Newtonsoft.Json.Linq;
@@ -20,6 +19,7 @@ namespace FlushingConfigs.Tests
         public readonly string Result;
         public readonly string ClientJson;
         public readonly JObject Client;
+        public readonly string Dump;
 
         public FlushRun()
         {
@@ -28,6 +28,7 @@ namespace FlushingConfigs.Tests
             if (Directory.Exists(sqlback)) Directory.Delete(sqlback, true);
             JsonConfig.Ins.FieldsExcludeKey = false;
             Result = Program.Flush(TestDb.Dev);
+            Dump = Directory.GetFiles(sqlback, "flushing_dev*.sql").Select(File.ReadAllText).SingleOrDefault();
             ClientJson = File.ReadAllText(Path.Combine(TestDb.Bin, "codegen/json/ClientJson.txt"));
             Client = JObject.Parse(ClientJson);
         }
@@ -83,12 +84,10 @@ namespace FlushingConfigs.Tests
         [Fact]
         public void Backup_DumpsTheDatabase()
         {
-            // mysqldump runs on after Flush returns, as cmd.exe's start leaves it.
-            string dump = null;
-            for (int i = 0; i < 50 && dump == null; i++, Thread.Sleep(200))
-                dump = Directory.GetFiles(Path.Combine(TestDb.Bin, "sqlback"), "flushing_dev*.sql")
-                    .Select(File.ReadAllText).FirstOrDefault(s => s.Contains("INSERT INTO `t_item` VALUES") && s.Contains("(1,'剑',1.5,3,'x')") && s.Contains("-- Dump completed"));
-            Assert.NotNull(dump);
+            // The dump is complete when Flush returns.
+            Assert.Contains("INSERT INTO `t_item` VALUES", run.Dump);
+            Assert.Contains("(1,'剑',1.5,3,'x')", run.Dump);
+            Assert.Contains("-- Dump completed", run.Dump);
         }
 
         [Fact]

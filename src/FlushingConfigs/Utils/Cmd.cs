@@ -7,8 +7,8 @@ namespace FlushingConfigs.Utils
     public class Cmd
     {
         /// <summary>
-        /// Runs command in a hidden cmd.exe inside workingDirectory. Nothing is read from the
-        /// redirected output or error streams.
+        /// Runs command in a hidden cmd.exe inside workingDirectory and waits until it exits.
+        /// Nothing is read from the redirected output or error streams.
         /// </summary>
         public static void StartCmd(string workingDirectory, string command)
         {
@@ -37,6 +37,8 @@ namespace FlushingConfigs.Utils
             p.StandardInput.WriteLine(command);
             //退出cmd进程
             p.StandardInput.WriteLine("exit");
+            //等待cmd进程退出
+            p.WaitForExit();
 
             //关闭进程
             p.Close();
