@@ -22,7 +22,7 @@ namespace FlushingConfigs
         public Level LogLevel = Level.info; // default log level info
         public Log() {}
 
-        private void o(Level lvl, params object[] msg)
+        private void Append(Level lvl, params object[] msg)
         {
             // With the default info (4) every level passes.
             if (lvl > LogLevel) return;
@@ -57,10 +57,10 @@ namespace FlushingConfigs
             // Must be set before Flush; relative paths resolve against the working directory.
             logFile = path;
         }
-        public static void Err(params object[] msg) { Inst.o(Level.err, msg); }
-        public static void Warn(params object[] msg) { Inst.o(Level.warn, msg); }
-        public static void Debug(params object[] msg) { Inst.o(Level.debug, msg); }
-        public static void Info(params object[] msg) { Inst.o(Level.info, msg); }
+        public static void Err(params object[] msg) { Inst.Append(Level.err, msg); }
+        public static void Warn(params object[] msg) { Inst.Append(Level.warn, msg); }
+        public static void Debug(params object[] msg) { Inst.Append(Level.debug, msg); }
+        public static void Info(params object[] msg) { Inst.Append(Level.info, msg); }
         
         public static void Flush()
         {
@@ -72,7 +72,7 @@ namespace FlushingConfigs
             using (StreamWriter fs = new StreamWriter(File.Open(logFile, FileMode.OpenOrCreate)))
             {
                 fs.BaseStream.Seek(0, SeekOrigin.End);
-                // Reading and clearing happen under the lock that o takes, so no line added
+                // Reading and clearing happen under the lock that Append takes, so no line added
                 // meanwhile is lost.
                 lock (Inst.strBlder)
                 {
