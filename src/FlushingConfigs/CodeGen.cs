@@ -66,7 +66,7 @@ namespace FlushingConfigs
                 .ForEach(m =>
                 {
                     var flusher = new LuaFlusher(m);
-                    sb.AppendFormat("\n--[[ {0} --]]\nrequire \"{1}\";" + "\r\n", m.description, flusher.GetClassName);
+                    sb.AppendFormat("\n--[[ {0} --]]\nrequire \"{1}\";\r\n", m.description, flusher.GetClassName);
                 });
             sb.AppendLine("\n-------- end --------");
 

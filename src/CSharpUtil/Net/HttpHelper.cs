@@ -21,7 +21,6 @@ namespace CSharpUtil.Net
 
         public HttpHelper()
         {
-            ;
         }
 
         private class EncodeException : Exception
@@ -161,7 +160,7 @@ namespace CSharpUtil.Net
 
             if (method.ToUpper() == "POST")
             {
-                httpRequest.ContentType = "application/octet-stream"; ;
+                httpRequest.ContentType = "application/octet-stream";
                 httpRequest.ServicePoint.Expect100Continue = false;
                 using (Stream stream = httpRequest.GetRequestStream())
                 {

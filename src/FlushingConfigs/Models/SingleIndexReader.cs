@@ -43,7 +43,7 @@ namespace FlushingConfigs.Models
         public bool isArray()
         {
             bool isArray;
-            var s = MysqlUtil.I.ReadTabelToJObject(tabelName, indexFieldName, out isArray, exFields.ToArray());
+            MysqlUtil.I.ReadTabelToJObject(tabelName, indexFieldName, out isArray, exFields.ToArray());
             return isArray;
         }
 

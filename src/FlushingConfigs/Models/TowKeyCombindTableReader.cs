@@ -41,7 +41,7 @@ namespace FlushingConfigs.Models
         public bool isArray()
         {
             bool isArray;
-            var s = MysqlUtil.I.ReadTabelToJObjectWithCombinedIndex(tabelName, indexFieldName, secondFieldName, out isArray, exFields.ToArray()).ToString();
+            MysqlUtil.I.ReadTabelToJObjectWithCombinedIndex(tabelName, indexFieldName, secondFieldName, out isArray, exFields.ToArray()).ToString();
             return isArray;
         }
     }

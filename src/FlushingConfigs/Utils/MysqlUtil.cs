@@ -135,7 +135,7 @@ namespace FlushingConfigs.Utils
                                 {
                                     case "Int32":
                                     case "Single":
-                                        val = (int)0; break;
+                                        val = 0; break;
                                     case "String":
                                         val = ""; break;
                                     default:
@@ -220,7 +220,7 @@ namespace FlushingConfigs.Utils
                                 {
                                     case "Int32":
                                     case "Single":
-                                        val = (int)0; break;
+                                        val = 0; break;
                                     case "String":
                                         val = ""; break;
                                     default:
@@ -313,7 +313,7 @@ namespace FlushingConfigs.Utils
                                 {
                                     case "Int32":
                                     case "Single":
-                                        val = (int)0; break;
+                                        val = 0; break;
                                     case "String":
                                         val = ""; break;
                                     default:
@@ -400,7 +400,7 @@ namespace FlushingConfigs.Utils
                                 {
                                     case "Int32":
                                     case "Single":
-                                        val = (int)0; break;
+                                        val = 0; break;
                                     case "String":
                                         val = ""; break;
                                     default:
