@@ -27,9 +27,9 @@ namespace FlushingConfigs
         }
 
 
-        public void AddFlusher(AFlushedInfo flusher)
+        public void AddFlusher(AFlushedInfo model)
         {
-            modles.Add(flusher);
+            modles.Add(model);
         }
 
         public void ClearFlusher()

@@ -125,11 +125,10 @@ namespace CSharpUtil.Net
             byte[] src_sign = rsa.SignData(data, sha);
             return src_sign;
         }
-        public static bool pubVerify(byte[] data, byte[] sign, string priKey)
+        public static bool pubVerify(byte[] data, byte[] sign, string pubKey)
         {
             RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
-            // Despite the parameter name, only the modulus and exponent are read (type 1).
-            rsa.ImportParameters(getKeyPara(priKey, 1));
+            rsa.ImportParameters(getKeyPara(pubKey, 1));
             bool flag = rsa.VerifyData(data, SHA1.Create(), sign);
             return flag;
         }
